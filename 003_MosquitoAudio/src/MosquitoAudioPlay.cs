@@ -61,9 +61,9 @@ namespace MosquitoAudio
                 // output refreshes with the peak as it plays.
                 meter.StreamVolume += (s2, e2) =>
                 {
-                    ExpireSolution(true);
                     // Only the first channel's maximum is reported.
                     peak = e2.MaxSampleValues[0];
+                    ExpireSolution(true);
                 };
                 waveOut.Init(new SampleToWaveProvider(meter));
 

@@ -7,7 +7,7 @@ namespace SonicImageDownload
     using System.Drawing;
     using System.Drawing.Imaging;
     using Grasshopper.Kernel;
-    using SonicDownloadImage.Properties;
+    using ClassLibrary1.Properties;
 
     public class SonicImageDownload : GH_Component
     {

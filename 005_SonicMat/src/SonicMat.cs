@@ -95,6 +95,6 @@ namespace SonicMat
 
 		public override Guid ComponentGuid => new Guid("C6FC20CF-4773-4538-AF23-616AF514F05E");
 
-		protected override System.Drawing.Bitmap Icon => Properties.Resources.imageMap24;
+		protected override System.Drawing.Bitmap Icon => ClassLibrary1.Properties.Resources.imageMap24;
 	}
 }

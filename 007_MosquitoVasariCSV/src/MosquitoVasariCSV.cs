@@ -7,7 +7,7 @@ using System.Drawing;
 using System.IO;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using MosquitoVasariCSV.Properties;
+using ClassLibrary1.Properties;
 
 namespace MosquitoVasariCSV
 {

@@ -123,7 +123,7 @@ namespace MosquitoFlicker
             DA.GetData<string>(11, ref uID);
 
             //This constucts the URL that will go out to flickr, changing it here will change it globally
-            string url = "https://api.flickr.com/services/rest/?method=flickr.photos.search&api_key=YOUR_API_KEY";
+            string url = (Environment.GetEnvironmentVariable("FLICKR_API_URL") ?? "https://api.flickr.com/services/rest/") + "?method=flickr.photos.search&api_key=YOUR_API_KEY";
 
             if (!uID.Equals("null"))
             {
