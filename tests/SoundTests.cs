@@ -23,7 +23,7 @@ namespace Tests
             host.Doc.SolutionEnd += d =>
             {
                 var level = Host.Out(levels, "Level");
-                lock (seen) if (level.Count > 0 && (seen.Count == 0 || seen.Last() != (double)level[0])) seen.Add((double)level[0]);
+                lock (seen) if (level.Count > 0 && (seen.Count == 0 || Math.Abs(seen.Last() - (double)level[0]) > 1e-9)) seen.Add((double)level[0]);
             };
             return levels;
         }
