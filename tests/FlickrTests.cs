@@ -126,6 +126,13 @@ namespace Tests
             using (var image = System.Drawing.Image.FromFile(folder + "photo2.jpg"))
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, image.RawFormat);
 
+            Func<int> fetched = () => { lock (flickr.Log) return flickr.Log.ToString().Split('\n').Count(l => l.Contains("/images/5008.jpg")); };
+            int before = fetched();
+            host.Set(download, "Reload", true);
+            host.Doc.NewSolution();
+            Assert.True(Host.Within(() => fetched() == before + 1 && Host.Out(download, "FilePath").Count == 2));
+            Assert.Equal(expected, Host.Out(download, "FilePath"));
+
             var other = host.Add<SonicImageDownload.SonicImageDownload>();
             host.Set(other, "ImageURL", flickr.Service.BaseUrl + "images/missing.jpg", flickr.Service.BaseUrl + "images/5001.jpg");
             host.Set(other, "Name", "again");
