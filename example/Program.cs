@@ -44,12 +44,12 @@ static class Program
                             component.SubCategory, component.Description, component.Icon_24x24.Width, component.Icon_24x24.Height);
                         break;
                     case "set":
-                        var input = Find(words[1], c => c.Inputs);
+                        var input = Find(words[1], false);
                         var items = input.Access == GH_ParamAccess.list ? words[2].Split(';') : new[] { words[2] };
                         doc.SetPersistentData(input, items.Select(v => Read(input.Kind, v.Trim())).ToList());
                         break;
                     case "wire":
-                        doc.Wire(Find(words[1], c => c.Outputs), Find(words[2], c => c.Inputs));
+                        doc.Wire(Find(words[1], true), Find(words[2], false));
                         break;
                     case "solve":
                         doc.NewSolution();
@@ -69,10 +69,10 @@ static class Program
         }
     }
 
-    static GH_Param Find(string name, Func<GH_Component, List<GH_Param>> side)
+    static GH_Param Find(string name, bool output)
     {
         var parts = name.Split('.');
-        return side(placed[parts[0]]).First(p => p.NickName == parts[1]);
+        return output ? placed[parts[0]].Output(parts[1]) : placed[parts[0]].Input(parts[1]);
     }
 
     /// <summary>Reads a typed-in value by the input's kind.</summary>
