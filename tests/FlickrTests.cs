@@ -137,7 +137,7 @@ namespace Tests
             host.Set(other, "ImageURL", flickr.Service.BaseUrl + "images/missing.jpg", flickr.Service.BaseUrl + "images/5001.jpg");
             host.Set(other, "Name", "again");
             host.Set(other, "Directory", folder);
-            host.Set(other, "Reload", true);
+            // Reload is optional and left unconnected here.
             host.Doc.NewSolution();
             Assert.True(Host.Within(() => Host.Out(other, "FilePath").Count == 1));
             Assert.Equal(new object[] { folder + "again1.jpg" }, Host.Out(other, "FilePath"));

@@ -44,6 +44,21 @@ namespace Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
         }
 
+        /// <summary>A copy of a data file of its own, which no other test holds open.</summary>
+        public static string Copy(string name)
+        {
+            string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(name));
+            File.Copy(Data(name), copy);
+            return copy;
+        }
+
+        /// <summary>True when nothing in this process holds the file open.</summary>
+        public static bool Closed(string path)
+        {
+            try { File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose(); return true; }
+            catch (IOException) { return false; }
+        }
+
         /// <summary>Waits up to ten seconds for a condition that background solutions make true.</summary>
         public static bool Within(Func<bool> condition)
         {

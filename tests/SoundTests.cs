@@ -52,7 +52,8 @@ namespace Tests
         {
             var host = new Host();
             var wave = host.Add<MosquitoAudioWave>();
-            host.Set(wave, "AudioFile", Tone);
+            string tone = Host.Copy("tone.mp3");
+            host.Set(wave, "AudioFile", tone);
             host.Doc.NewSolution();
             var peaks = Host.Out(wave, "Peak");
             var points = Host.Out(wave, "Points").Cast<Rhino.Geometry.Point3d>().ToList();
@@ -69,6 +70,7 @@ namespace Tests
             host.Doc.NewSolution();
             Assert.Equal(0.01 * 10, Host.Out(wave, "Points").Cast<Rhino.Geometry.Point3d>().ElementAt(10).X, 4);
             Assert.Equal((int)Math.Ceiling(length / 16384.0) * 3, Host.Out(wave, "Peak").Count);
+            Assert.True(Host.Closed(tone));
         }
 
         [Fact]
@@ -76,7 +78,8 @@ namespace Tests
         {
             var host = new Host();
             var scrub = host.Add<MosquitoAudioScrub>();
-            host.Set(scrub, "AudioFile", Tone);
+            string tone = Host.Copy("tone.mp3");
+            host.Set(scrub, "AudioFile", tone);
             Func<double, double> at = position =>
             {
                 host.Set(scrub, "Scrub", position);
@@ -84,6 +87,7 @@ namespace Tests
                 return (double)Host.Out(scrub, "Output").Single();
             };
             Assert.InRange(at(0.5), 0.8, 1.0);
+            Assert.True(Host.Closed(tone));
             Assert.InRange(at(0.9), 0.05, 0.15);
             Assert.Equal(0, at(0.2));
         }
@@ -95,7 +99,8 @@ namespace Tests
             var play = host.Add<MosquitoAudioPlay>();
             var seen = new List<double>();
             host.Doc.SolutionEnd += d => { lock (seen) seen.Add((double)Host.Out(play, "Peak").Single()); };
-            host.Set(play, "AudioFile", Tone);
+            string tone = Host.Copy("tone.mp3");
+            host.Set(play, "AudioFile", tone);
             host.Set(play, "Play", true);
             host.Doc.NewSolution();
             lock (seen) Assert.Equal(new[] { 5.0 }, seen);
@@ -104,6 +109,7 @@ namespace Tests
 
             host.Set(play, "Play", false);
             host.Doc.NewSolution();
+            Assert.True(Host.Closed(tone));
             Thread.Sleep(300);
             int stopped;
             lock (seen) stopped = seen.Count;

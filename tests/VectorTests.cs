@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Rhino.Geometry;
 using Xunit;
 
@@ -14,6 +16,7 @@ namespace Tests
             foreach (var end in new[] { "\n", "\r", "\r\n" })
             {
                 var host = new Host();
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 var csv = host.Add<MosquitoVasariCSV.MosquitoVasariCSV>();
                 string file = Path.GetTempFileName();
                 File.WriteAllText(file, string.Join(end, "Vasari", "Analysis", "id,value,x,y,z,nx,ny,nz", "0,1.5,1,2,3,0,0,1", "1,2.5,4,5,6,0,1,0") + end);
@@ -77,6 +80,19 @@ namespace Tests
             var bent = Host.Branches(thin, "Vectors")[0];
             Assert.True(AngleToVertical(bent[2]) < AngleToVertical(bent[1]));
             Assert.Equal(new object[] { -1, 0, 1 }, Host.Branches(thin, "SrfInd")[0]);
+        }
+
+        [Fact]
+        public void PastTheCriticalAngleTheRayIsReflected()
+        {
+            var host = new Host();
+            var refract = Refract(host, null, 0);
+            host.Set(refract, "Ni", 2.5);
+            host.Set(refract, "Nr", 1.0);
+            host.Doc.NewSolution();
+            var reflected = (Vector3d)Host.Branches(refract, "Vectors")[0][1];
+            Assert.Equal(2.5, reflected.X, 6);
+            Assert.Equal(5, reflected.Z, 6);
         }
     }
 }

@@ -90,9 +90,11 @@ namespace MosquitoEXIF
             // present and absent paths or the lists stop lining up.
             for (int i = 0; i < files.Length; i++)
             {
-                // Every matched file is read as EXIF; a read failure on one file stops the whole
-                // solve before any output is set.
-                ExifFile file = ExifFile.Read(files[i]);
+                // Every matched file is read as EXIF; a file that can't be read that way, such as
+                // a PNG, GIF or BMP, is listed with the markers for absent fields.
+                ExifFile file;
+                try { file = ExifFile.Read(files[i]); }
+                catch (Exception) { file = new ExifFile(); }
                 Title.Add(Path.GetFileName(files[i]));
                 FilePath.Add(files[i]);
 
@@ -108,9 +110,8 @@ namespace MosquitoEXIF
                     Date.Add("null");
                 }
 
-                // Presence of the longitude tag alone decides the GPS path; the latitude and both
-                // reference tags are then read by indexer without their own ContainsKey checks.
-                if (file.Properties.ContainsKey(ExifTag.GPSLongitude))
+                // The GPS path needs the longitude, the latitude and both reference tags.
+                if (file.Properties.ContainsKey(ExifTag.GPSLongitude) && file.Properties.ContainsKey(ExifTag.GPSLatitude) && file.Properties.ContainsKey(ExifTag.GPSLongitudeRef) && file.Properties.ContainsKey(ExifTag.GPSLatitudeRef))
                 {
                     // Start as positive and flip to -1 for West or South, so east longitudes and
                     // north latitudes stay positive, e.g. 2.35 with "West" becomes -2.35.

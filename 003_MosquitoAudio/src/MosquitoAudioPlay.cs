@@ -20,6 +20,7 @@ namespace MosquitoAudio
         /// </summary>
         double peak = 5.0;
         WaveOut waveOut = new WaveOut();
+        AudioFileReader inputStream;
         string file = "";
 
         public MosquitoAudioPlay()
@@ -52,7 +53,7 @@ namespace MosquitoAudio
                 started = true;
 
                 //Getting the wave file
-                AudioFileReader inputStream = new AudioFileReader(file);
+                inputStream = new AudioFileReader(file);
 
                 waveOut = new WaveOut();
                 MeteringSampleProvider meter = new MeteringSampleProvider(inputStream);
@@ -71,10 +72,13 @@ namespace MosquitoAudio
                 waveOut.Play();
 
             }
-            // Clearing started means the next true Play reopens the file from the beginning.
+            // Clearing started means the next true Play reopens the file from the beginning, so
+            // the device and the file are released here.
             if (started && !play)
             {
                 waveOut.Stop();
+                waveOut.Dispose();
+                inputStream.Dispose();
                 started = false;
             }
 

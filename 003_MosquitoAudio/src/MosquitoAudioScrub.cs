@@ -83,6 +83,8 @@ namespace MosquitoAudio
 
 
                 }
+                sampleProvider.Dispose();
+                file_stream.Dispose();
 
                 started = true;
             }

@@ -115,6 +115,8 @@ namespace MosquitoAudio
             DA.SetDataList(1, points);
             // Length is the byte length of the converted float stream, not a sample count.
             DA.SetData(2, sampleProvider.Length);
+            sampleProvider.Dispose();
+            file_stream.Dispose();
 
 
         }

@@ -50,21 +50,17 @@ namespace SonicImageDownload
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             started = false;
-            itemNum = 0;
             if (!DA.GetData(1, ref name))
             {
-                // Every required input must be present before anything else runs; a missing Name,
-                // Directory or Reload leaves the outputs unset for this solve.
+                // Every required input must be present before anything else runs; a missing Name
+                // or Directory leaves the outputs unset for this solve. Reload is optional.
                 return;
             }
             if (!DA.GetData(2, ref dir))
             {
                 return;
             }
-            if (!DA.GetData(3, ref reload))
-            {
-                return;
-            }
+            DA.GetData(3, ref reload);
             if (reload)
             {
                 reloadRetain = true;
@@ -76,6 +72,9 @@ namespace SonicImageDownload
             {
                 run = false;
                 reloadRetain = false;
+                // The numbering restarts only with a new batch, so a solve while a batch is in
+                // flight doesn't overwrite the files already saved.
+                itemNum = 0;
                 // The list is cleared at the start of a batch, so the output grows as downloads
                 // finish and each pass reports whatever has been saved so far.
                 filePathsList.Clear();
@@ -161,8 +160,11 @@ namespace SonicImageDownload
                 {
                     Stream mem = new MemoryStream(e.Result);
                     System.Drawing.Image memImg = System.Drawing.Bitmap.FromStream(mem);
-                    img = new System.Drawing.Bitmap(mem);
+                    // The copy is decoded from the image, not the spent stream, and no longer needs
+                    // the stream once it is closed.
+                    img = new System.Drawing.Bitmap(memImg);
                     mem.Close();
+                    memImg.Dispose();
 
 
                     System.Drawing.Imaging.EncoderParameter eParam = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 85L);
@@ -182,6 +184,7 @@ namespace SonicImageDownload
                     filePath += itemNum;
                     filePath += ".jpg";
                     Bitmap imgCopy = new Bitmap(img);
+                    img.Dispose();
                     try
                     {
 
@@ -193,6 +196,7 @@ namespace SonicImageDownload
                         Console.WriteLine(eSave);
                         test = eSave.ToString();
                     }
+                    imgCopy.Dispose();
                 }
                 catch (IOException exIO)
                 {

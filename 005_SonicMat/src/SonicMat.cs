@@ -57,6 +57,8 @@ namespace SonicMat
 			for (var a = 0; a < sList.Count; a++)
 			{
 				var s = Mesh.CreateFromBrep(sList[a]);
+				// A Brep that can't be meshed gives no meshes.
+				if (s == null) continue;
 				for (var each = 0; each < s.Length; each++)
 				{
 					var brepToMesh = s[each];

@@ -214,9 +214,9 @@ namespace SonicRefract
                                     if (vecLength < vecLengthOld || Vecs.Branch(r).Count - 1 == s)
                                     {
 
-                                        // Insert at s puts the shortened vector to the hit ahead
-                                        // of the old one; the old vector moves to s + 1 and the
-                                        // refracted one then goes in at s + 1 ahead of it.
+                                        // Insert at s replaces the old vector with the one
+                                        // shortened to the hit; the refracted one then goes in at
+                                        // s + 1, beside the hit point in Pts.
                                         Vecs.Insert(VecTester, new GH_Path(r),s);
                                         Vector3d newVec = Vecs[new GH_Path(r), s];
 
@@ -257,6 +257,13 @@ namespace SonicRefract
                                         else
                                         {
                                             finalAngle = Math.Asin(NRef1 * Math.Sin(diff1) / NRef2);
+                                        }
+                                        // Past the critical angle there is no arcsine: the ray is
+                                        // reflected and stays in the medium it came through.
+                                        if (double.IsNaN(finalAngle))
+                                        {
+                                            finalAngle = Math.PI - Math.Asin(Math.Sin(diff1));
+                                            index = 1 - index;
                                         }
 
 

@@ -3,6 +3,7 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System;
 using System.Drawing;
+using System.Globalization;
 
 using System.IO;
 using Grasshopper.Kernel.Data;
@@ -88,17 +89,17 @@ namespace MosquitoVasariCSV
                     // populate the Analysis tree
                     if (i == 1)
                     {
-                        analysisTree.Add(Convert.ToDouble(pointProp[i]), new GH_Path(j));
+                        analysisTree.Add(Convert.ToDouble(pointProp[i], CultureInfo.InvariantCulture), new GH_Path(j));
                     }
                 }
                 // then create the point cloud
-                Point3d p = new Point3d(Convert.ToDouble(pointProp[2]), Convert.ToDouble(pointProp[3]), Convert.ToDouble(pointProp[4]));
+                Point3d p = new Point3d(Convert.ToDouble(pointProp[2], CultureInfo.InvariantCulture), Convert.ToDouble(pointProp[3], CultureInfo.InvariantCulture), Convert.ToDouble(pointProp[4], CultureInfo.InvariantCulture));
                 // Each row gets its own branch {j}, so point, value and normal for one row share
                 // the same path index across the three outputs.
                 pointTree.Add(p, new GH_Path(j));
 
                 //create the normal vectors
-                Vector3d _vector = new Vector3d(Convert.ToDouble(pointProp[5]), Convert.ToDouble(pointProp[6]), Convert.ToDouble(pointProp[7]));
+                Vector3d _vector = new Vector3d(Convert.ToDouble(pointProp[5], CultureInfo.InvariantCulture), Convert.ToDouble(pointProp[6], CultureInfo.InvariantCulture), Convert.ToDouble(pointProp[7], CultureInfo.InvariantCulture));
                 normalTree.Add(_vector, new GH_Path(j));
             }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MetadataExtractor;
 using MetadataExtractor.Formats.Exif;
+using MetadataExtractor.Formats.Jpeg;
 
 namespace ExifLibrary
 {
@@ -64,10 +65,10 @@ namespace ExifLibrary
 
         public readonly Dictionary<ExifTag, ExifProperty> Properties = new Dictionary<ExifTag, ExifProperty>();
 
-        /// <summary>Reads the EXIF tags of an image; one without EXIF gives no properties.</summary>
+        /// <summary>Reads the EXIF tags of a JPEG; one without EXIF gives no properties, and a file that is no JPEG throws.</summary>
         public static ExifFile Read(string filename)
         {
-            var directories = ImageMetadataReader.ReadMetadata(filename);
+            var directories = JpegMetadataReader.ReadMetadata(filename);
             var file = new ExifFile();
             foreach (var tag in TagIds)
             {

@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace NAudio.Wave
 {
-    public class WaveOut
+    public class WaveOut : System.IDisposable
     {
         IWaveProvider provider;
         int playback;
@@ -35,5 +35,7 @@ namespace NAudio.Wave
 
         /// <summary>Ends playback without waiting for the thread.</summary>
         public void Stop() { Interlocked.Increment(ref playback); }
+
+        public void Dispose() { Stop(); }
     }
 }

@@ -198,14 +198,14 @@ namespace Rhino.Geometry.Intersect
 
     public static class Intersection
     {
-        /// <summary>Where a straight curve meets a flat rectangle: at most one point, none when it runs parallel.</summary>
+        /// <summary>Where a straight curve meets a flat rectangle: at most one point, none when it runs parallel or isn't a number.</summary>
         public static CurveIntersections CurveSurface(Curve curve, Surface surface, double tolerance, double overlapTolerance)
         {
             var result = new CurveIntersections();
             var span = curve.Line.To - curve.Line.From;
             var normal = surface.Plane.Normal;
             double along = span * normal;
-            if (Math.Abs(along) < 1e-12) return result;
+            if (!(Math.Abs(along) >= 1e-12)) return result;
             double t = (surface.Plane.Origin - curve.Line.From) * normal / along;
             if (t * span.Length < -tolerance || (t - 1) * span.Length > tolerance) return result;
             var point = curve.Line.From + span * t;

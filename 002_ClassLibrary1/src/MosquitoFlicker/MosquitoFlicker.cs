@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using ClassLibrary1.Properties;
@@ -131,11 +132,11 @@ namespace MosquitoFlicker
             }
             if (tag)
             {
-                url += "&tags=" + search;
+                url += "&tags=" + Uri.EscapeDataString(search);
             }
             else
             {
-                url += "&text=" + search;
+                url += "&text=" + Uri.EscapeDataString(search);
             }
 
             if (!startDate.Equals("null"))
@@ -189,8 +190,8 @@ namespace MosquitoFlicker
             url += "&extras=geo,url_t,url_m,description,license,date_upload,date_taken,owner_name,tags";
             url += "&format=json&nojsoncallback=1";//this is a format selection.
             // An unencoded # would start a URL fragment and cut off the rest of the query, so it
-            // is escaped here. Commas from the extras list are escaped too. No other characters
-            // are encoded, including those in the search text.
+            // is escaped here. Commas from the extras list are escaped too. The search text is
+            // encoded where it is added.
             string a = url.Replace("#", "%23");//encodes the URL so it can be read by flickr
             a = a.Replace(",", "%2C");//^
 
@@ -211,6 +212,7 @@ namespace MosquitoFlicker
                 text = text + en;
                 text = text + "\n";
             }
+            grab.Close();
             client.Dispose();
 
             //This is all the different data we're turning the JSON into using Newtonsoft.JSON in this plugin
@@ -238,12 +240,12 @@ namespace MosquitoFlicker
                 dates.Add(date);
                 string dDate = list["dateupload"].ToString();
                 DateTook.Add(dDate);
-                string lati = list["latitude"].ToString();
-                string longi = list["longitude"].ToString();
+                string lati = (string)list["latitude"];
+                string longi = (string)list["longitude"];
                 // Longitude goes to X and latitude to Y, with Z fixed at 0, so the points plot as
-                // a flat map. float.Parse reads with the current culture and keeps only about 7
-                // significant digits of each coordinate.
-                Point3d lPoint = new Point3d(float.Parse(longi), float.Parse(lati), 0);
+                // a flat map. The coordinates are read as dotted decimals, given as numbers or as
+                // text, whatever the culture, keeping only about 7 significant digits of each.
+                Point3d lPoint = new Point3d(float.Parse(longi, CultureInfo.InvariantCulture), float.Parse(lati, CultureInfo.InvariantCulture), 0);
                 geoLoc.Add(lPoint);
                 JObject desbj = JObject.FromObject(list["description"]);
                 // The description arrives as an object, and only its "_content" text is kept.
