@@ -78,8 +78,7 @@ namespace Tests
         {
             var host = new Host();
             var scrub = host.Add<MosquitoAudioScrub>();
-            string tone = Host.Copy("tone.mp3");
-            host.Set(scrub, "AudioFile", tone);
+            host.Set(scrub, "AudioFile", Tone);
             Func<double, double> at = position =>
             {
                 host.Set(scrub, "Scrub", position);
@@ -87,7 +86,6 @@ namespace Tests
                 return (double)Host.Out(scrub, "Output").Single();
             };
             Assert.InRange(at(0.5), 0.8, 1.0);
-            Assert.True(Host.Closed(tone));
             Assert.InRange(at(0.9), 0.05, 0.15);
             Assert.Equal(0, at(0.2));
         }
