@@ -78,12 +78,11 @@ namespace MosquitoEXIF
             if (!DA.GetData(0, ref folder)) { return; }
 
 
-            string FOLDER = folder;
             // Extensions are listed without the dot because GetFilesFrom adds "*." in front of
             // each.
             string[] filters = new string[] { "jpg", "jpeg", "png", "gif", "tiff", "bmp" };
             // The search is top-level only; subfolders are never scanned.
-            string[] files = GetFilesFrom(FOLDER, filters, false);
+            string[] files = GetFilesFrom(folder, filters, false);
 
             // Every branch below appends exactly one entry to each list, so index i in every
             // output list refers to the same file; a new field must add a value on both its
@@ -117,11 +116,9 @@ namespace MosquitoEXIF
                     // north latitudes stay positive, e.g. 2.35 with "West" becomes -2.35.
                     int dirLat = 1;
                     int dirLon = 1;
-                    ExifProperty dirlon = file.Properties[ExifTag.GPSLongitudeRef];
-                    string dirLong = dirlon.ToString();
+                    string dirLong = file.Properties[ExifTag.GPSLongitudeRef].ToString();
                     if (dirLong.Equals("West")) { dirLon = -1; }
-                    ExifProperty dirlat = file.Properties[ExifTag.GPSLatitudeRef];
-                    string dirLati = dirlat.ToString();
+                    string dirLati = file.Properties[ExifTag.GPSLatitudeRef].ToString();
                     if (dirLati.Equals("South")) { dirLat = -1; }
 
                     // ToFloat folds degrees, minutes and seconds into decimal degrees before the
@@ -169,9 +166,9 @@ namespace MosquitoEXIF
                 if (file.Properties.ContainsKey(ExifTag.ApertureValue))
                 {
                     string aper = file.Properties[ExifTag.ApertureValue].ToString();
-                    string[] aperů = aper.Split(new string[] { "/" }, StringSplitOptions.None);
-                    float ape1 = float.Parse(aperů[0]);
-                    float ape2 = float.Parse(aperů[1]);
+                    string[] aperParts = aper.Split(new string[] { "/" }, StringSplitOptions.None);
+                    float ape1 = float.Parse(aperParts[0]);
+                    float ape2 = float.Parse(aperParts[1]);
                     string ape3 = (ape1 / ape2).ToString();
                     Aperture.Add(ape3);
                 }
@@ -183,11 +180,11 @@ namespace MosquitoEXIF
                 if (file.Properties.ContainsKey(ExifTag.BrightnessValue))
                 {
                     string Bright = file.Properties[ExifTag.BrightnessValue].ToString();
-                    string[] Bran = Bright.Split(new string[] { "/" }, StringSplitOptions.None);
-                    float Bran1 = float.Parse(Bran[0]);
-                    float Bran2 = float.Parse(Bran[1]);
-                    string Bran3 = (Bran1 / Bran2).ToString();
-                    Brightness.Add(Bran3);
+                    string[] BrightParts = Bright.Split(new string[] { "/" }, StringSplitOptions.None);
+                    float Bright1 = float.Parse(BrightParts[0]);
+                    float Bright2 = float.Parse(BrightParts[1]);
+                    string Bright3 = (Bright1 / Bright2).ToString();
+                    Brightness.Add(Bright3);
                 }
                 else
                 {
@@ -197,11 +194,11 @@ namespace MosquitoEXIF
                 if (file.Properties.ContainsKey(ExifTag.ExposureTime))
                 {
                     string Expo = file.Properties[ExifTag.ExposureTime].ToString();
-                    string[] Exan = Expo.Split(new string[] { "/" }, StringSplitOptions.None);
-                    float Exan1 = float.Parse(Exan[0]);
-                    float Exan2 = float.Parse(Exan[1]);
-                    string Exan3 = (Exan1 / Exan2).ToString();
-                    Exposure.Add(Exan3);
+                    string[] ExpoParts = Expo.Split(new string[] { "/" }, StringSplitOptions.None);
+                    float Expo1 = float.Parse(ExpoParts[0]);
+                    float Expo2 = float.Parse(ExpoParts[1]);
+                    string Expo3 = (Expo1 / Expo2).ToString();
+                    Exposure.Add(Expo3);
                 }
                 else
                 {
@@ -211,11 +208,11 @@ namespace MosquitoEXIF
                 if (file.Properties.ContainsKey(ExifTag.FNumber))
                 {
                     string Fnum = file.Properties[ExifTag.FNumber].ToString();
-                    string[] Fnul = Fnum.Split(new string[] { "/" }, StringSplitOptions.None);
-                    float Fnul1 = float.Parse(Fnul[0]);
-                    float Fnul2 = float.Parse(Fnul[1]);
-                    string Fnul3 = (Fnul1 / Fnul2).ToString();
-                    FNumber.Add(Fnul3);
+                    string[] FnumParts = Fnum.Split(new string[] { "/" }, StringSplitOptions.None);
+                    float Fnum1 = float.Parse(FnumParts[0]);
+                    float Fnum2 = float.Parse(FnumParts[1]);
+                    string Fnum3 = (Fnum1 / Fnum2).ToString();
+                    FNumber.Add(Fnum3);
                 }
                 else
                 {
@@ -224,12 +221,12 @@ namespace MosquitoEXIF
 
                 if (file.Properties.ContainsKey(ExifTag.FocalLength))
                 {
-                    string Focus = file.Properties[ExifTag.FocalLength].ToString();
-                    string[] Tacos = Focus.Split(new string[] { "/" }, StringSplitOptions.None);
-                    float Tacos1 = float.Parse(Tacos[0]);
-                    float Tacos2 = float.Parse(Tacos[1]);
-                    string Tacos3 = (Tacos1 / Tacos2).ToString();
-                    Focal.Add(Tacos3);
+                    string FocalLen = file.Properties[ExifTag.FocalLength].ToString();
+                    string[] FocalParts = FocalLen.Split(new string[] { "/" }, StringSplitOptions.None);
+                    float Focal1 = float.Parse(FocalParts[0]);
+                    float Focal2 = float.Parse(FocalParts[1]);
+                    string Focal3 = (Focal1 / Focal2).ToString();
+                    Focal.Add(Focal3);
                 }
                 else
                 {
@@ -240,8 +237,8 @@ namespace MosquitoEXIF
                 // rational tags.
                 if (file.Properties.ContainsKey(ExifTag.ISOSpeedRatings))
                 {
-                    string Speed = file.Properties[ExifTag.ISOSpeedRatings].ToString();
-                    ISO.Add(Speed);
+                    string IsoSpeed = file.Properties[ExifTag.ISOSpeedRatings].ToString();
+                    ISO.Add(IsoSpeed);
                 }
                 else
                 {
@@ -250,12 +247,12 @@ namespace MosquitoEXIF
 
                 if (file.Properties.ContainsKey(ExifTag.ShutterSpeedValue))
                 {
-                    string S = file.Properties[ExifTag.ShutterSpeedValue].ToString();
-                    string[] Sum = S.Split(new string[] { "/" }, StringSplitOptions.None);
-                    float Sum1 = float.Parse(Sum[0]);
-                    float Sum2 = float.Parse(Sum[1]);
-                    string Sum3 = (Sum1 / Sum2).ToString();
-                    Shutter.Add(Sum3);
+                    string Shut = file.Properties[ExifTag.ShutterSpeedValue].ToString();
+                    string[] ShutParts = Shut.Split(new string[] { "/" }, StringSplitOptions.None);
+                    float Shut1 = float.Parse(ShutParts[0]);
+                    float Shut2 = float.Parse(ShutParts[1]);
+                    string Shut3 = (Shut1 / Shut2).ToString();
+                    Shutter.Add(Shut3);
                 }
                 else
                 {
@@ -266,13 +263,13 @@ namespace MosquitoEXIF
                 // "null".
                 if (file.Properties.ContainsKey(ExifTag.Make))
                 {
-                    string makr = file.Properties[ExifTag.Make].ToString();
+                    string make = file.Properties[ExifTag.Make].ToString();
                     if (file.Properties.ContainsKey(ExifTag.Model))
                     {
-                        string mdel = file.Properties[ExifTag.Model].ToString();
-                        makr = makr + " " + mdel;
+                        string model = file.Properties[ExifTag.Model].ToString();
+                        make = make + " " + model;
                     }
-                    Device.Add(makr);
+                    Device.Add(make);
                 }
                 else
                 {
