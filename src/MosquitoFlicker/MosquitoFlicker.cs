@@ -92,10 +92,10 @@ namespace MosquitoFlicker
             string lat = "null";
             string lon = "null";
             int rad = 0;
-            string uts = "null";
+            string units = "null";
             bool hasGeo = false;
             bool tag = false;
-            int p = 0;
+            int page = 0;
             string uID = "null";
 
             List<string> users = new List<string>();
@@ -103,8 +103,8 @@ namespace MosquitoFlicker
             List<string> dates = new List<string>();
             List<Point3d> geoLoc = new List<Point3d>();
             List<string> info = new List<string>();
-            List<string> URLa = new List<string>();
-            List<string> URLs = new List<string>();
+            List<string> mediumURLs = new List<string>();
+            List<string> smallURLs = new List<string>();
             List<string> URLid = new List<string>();
             List<string> Tags = new List<string>();
             List<string> DateTook = new List<string>();
@@ -117,10 +117,10 @@ namespace MosquitoFlicker
             DA.GetData<string>(4, ref lat);
             DA.GetData<string>(5, ref lon);
             DA.GetData<int>(6, ref rad);
-            DA.GetData<string>(7, ref uts);
+            DA.GetData<string>(7, ref units);
             DA.GetData<bool>(8, ref hasGeo);
             DA.GetData<bool>(9, ref tag);
-            DA.GetData<int>(10, ref p);
+            DA.GetData<int>(10, ref page);
             DA.GetData<string>(11, ref uID);
 
             //This constucts the URL that will go out to flickr, changing it here will change it globally
@@ -151,16 +151,13 @@ namespace MosquitoFlicker
             {
                 url += "&per_page=" + inReturn;
             }
-            if (!p.Equals("null"))
+            // A page of 0, which is also the unset default, is sent as page 1, so the service
+            // always gets a page of 1 or more.
+            if (page == 0)
             {
-                // A page of 0, which is also the unset default, is sent as page 1, so the service
-                // always gets a page of 1 or more.
-                if (p == 0)
-                {
-                    p = 1;
-                }
-                url += "&page=" + p;
+                page = 1;
             }
+            url += "&page=" + page;
             if (hasGeo)
             {
                 url += "&has_geo=1";
@@ -181,9 +178,9 @@ namespace MosquitoFlicker
             }
             // The units match only the exact lowercase "km" or "mi". Anything else is left out,
             // and the service falls back to its own default unit.
-            if (uts.Equals("km") || uts.Equals("mi"))
+            if (units.Equals("km") || units.Equals("mi"))
             {
-                url += "&radius_units=" + uts;
+                url += "&radius_units=" + units;
             }
 
             //This is an added set of strings added to the URL for more data
@@ -192,24 +189,24 @@ namespace MosquitoFlicker
             // An unencoded # would start a URL fragment and cut off the rest of the query, so it
             // is escaped here. Commas from the extras list are escaped too. The search text is
             // encoded where it is added.
-            string a = url.Replace("#", "%23");//encodes the URL so it can be read by flickr
-            a = a.Replace(",", "%2C");//^
+            string requestUrl = url.Replace("#", "%23");//encodes the URL so it can be read by flickr
+            requestUrl = requestUrl.Replace(",", "%2C");//^
 
             WebClient client = new WebClient();
             // The request is synchronous, so the canvas waits until the service responds. Any
             // network failure throws out of SolveInstance.
-            Stream grabDat = client.OpenRead(a);
+            Stream grabDat = client.OpenRead(requestUrl);
             StreamReader grab = new StreamReader(grabDat);
 
             //this puts the JSON from the URL into a string
-            string en = "";
+            string line = "";
             string text = "";
             // The loop ends only after ReadLine returns null, so the text picks up one extra
             // newline at the end. JObject.Parse ignores this trailing whitespace.
-            while (en != null)
+            while (line != null)
             {
-                en = grab.ReadLine();
-                text = text + en;
+                line = grab.ReadLine();
+                text = text + line;
                 text = text + "\n";
             }
             grab.Close();
@@ -221,13 +218,13 @@ namespace MosquitoFlicker
             // photo array and the other for the page count.
             JObject nParse2 = JObject.FromObject(nParse["photos"]);
             JToken nPages = JToken.FromObject(nParse["photos"]);
-            string iP = nPages["pages"].ToString();//gives us the number of pages we can search.
+            string pages = nPages["pages"].ToString();//gives us the number of pages we can search.
 
             JArray nList = (JArray)nParse2["photo"];
 
             // Pages is a single-item output, so it is set once, before the per-photo lists are
             // filled.
-            DA.SetData(9, iP);//we set our pages in the DA.
+            DA.SetData(9, pages);//we set our pages in the DA.
 
             for (int i = 0; i < nList.Count; i++) //This is just going through each JSON object and putting it into the string
             {
@@ -247,9 +244,9 @@ namespace MosquitoFlicker
                 // text, whatever the culture, keeping only about 7 significant digits of each.
                 Point3d lPoint = new Point3d(float.Parse(longi, CultureInfo.InvariantCulture), float.Parse(lati, CultureInfo.InvariantCulture), 0);
                 geoLoc.Add(lPoint);
-                JObject desbj = JObject.FromObject(list["description"]);
+                JObject description = JObject.FromObject(list["description"]);
                 // The description arrives as an object, and only its "_content" text is kept.
-                string des = desbj["_content"].ToString();
+                string des = description["_content"].ToString();
                 info.Add(des);
                 // "null" placeholders keep every list the same length, so index i in each output
                 // refers to the same photo. Fields read without such a check (ownername, title,
@@ -257,20 +254,20 @@ namespace MosquitoFlicker
                 if (list["url_m"] != null) //we're setting up some checks here in case specific pieces of information is missing from the photo.
                 {
                     string uRL = list["url_m"].ToString();
-                    URLa.Add(uRL);
+                    mediumURLs.Add(uRL);
                 }
                 else
                 {
-                    URLa.Add("null"); //null saved so that the sorting stays in line.
+                    mediumURLs.Add("null"); //null saved so that the sorting stays in line.
                 }
                 if (list["url_t"] != null)
                 { 
                     string sURL = list["url_t"].ToString();
-                    URLs.Add(sURL);
+                    smallURLs.Add(sURL);
                 }
                 else
                 {
-                    URLs.Add("null");
+                    smallURLs.Add("null");
                 }
                 string ID = list["id"].ToString();
                 URLid.Add(ID);
@@ -284,8 +281,8 @@ namespace MosquitoFlicker
             DA.SetDataList(2, dates);
             DA.SetDataList(3, geoLoc);
             DA.SetDataList(4, info);
-            DA.SetDataList(5, URLa);
-            DA.SetDataList(6, URLs);
+            DA.SetDataList(5, mediumURLs);
+            DA.SetDataList(6, smallURLs);
             DA.SetDataList(7, URLid);
             DA.SetDataList(8, Tags);
             // Output 10 comes after the Pages output at index 9. These indices must keep matching
