@@ -72,7 +72,7 @@ namespace MosquitoAudio
                 while (sampleProvider.Position < sampleProvider.Length)
                 {
                     //Read the length of the current file and loop for that
-                    bytesRead = sampleProvider.Read(buffer, 0, 1024 * 16);
+                    bytesRead = sampleProvider.Read(buffer, 0, buffer.Length);
                     //Add to the list every 4 bytes
                     for (int i = 0; i < (bytesRead / 4); i++)
                     {

@@ -92,7 +92,7 @@ namespace MosquitoAudio
                 {
                     roaming = input;
                 }
-                DA.SetData(0, (object)roaming);
+                DA.SetData(0, roaming);
 
             }
 
