@@ -26,7 +26,7 @@ namespace SonicImageDownload
         string dir = "";
         string name = "";
         string error = "";
-        string test = "nothing";
+        string saveError = "nothing";
 
         public SonicImageDownload()
             : base("Download Images", "ImageDL", "Downloads images to a directory by Alex Morgan", "Mosquito", "Image")
@@ -194,7 +194,7 @@ namespace SonicImageDownload
                     catch (Exception eSave)
                     {
                         Console.WriteLine(eSave);
-                        test = eSave.ToString();
+                        saveError = eSave.ToString();
                     }
                     imgCopy.Dispose();
                 }

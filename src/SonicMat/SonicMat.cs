@@ -44,8 +44,6 @@ namespace SonicMat
 
 		protected override void SolveInstance(IGH_DataAccess DA)
 		{
-			var _ = DA.Iteration;
-			
 			// With no paths nothing is meshed, so the preview stays empty.
 			if (!DA.GetDataList(1, materialList)) return;
 			DA.GetData(2, ref transSetting);
@@ -56,14 +54,12 @@ namespace SonicMat
 			
 			for (var a = 0; a < sList.Count; a++)
 			{
-				var s = Mesh.CreateFromBrep(sList[a]);
+				var meshes = Mesh.CreateFromBrep(sList[a]);
 				// A Brep that can't be meshed gives no meshes.
-				if (s == null) continue;
-				for (var each = 0; each < s.Length; each++)
+				if (meshes == null) continue;
+				for (var each = 0; each < meshes.Length; each++)
 				{
-					var brepToMesh = s[each];
-				
-					mList.Add(brepToMesh);
+					mList.Add(meshes[each]);
 				}
 			}
 

@@ -81,7 +81,6 @@ namespace Grasshopper.Kernel
 
     public interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
         bool SetData(int index, object data);
@@ -94,8 +93,6 @@ namespace Grasshopper.Kernel
         readonly GH_Component component;
 
         public GH_DataAccess(GH_Component component) { this.component = component; }
-
-        public int Iteration { get { return 0; } }
 
         /// <summary>Converts a value to the type asked for: numbers between themselves, text to numbers and booleans.</summary>
         static bool Convert<T>(object value, out T result)
