@@ -97,7 +97,6 @@ namespace SonicRefract
             List<Point3d> Points = new List<Point3d>();
 
             List<Vector3d> Normal = new List<Vector3d>();
-            List<Point3d> VecCrv = new List<Point3d>();
 
             // TargetPts is indexed by SourcePts, so there must be at least as many targets as
             // sources; each source starts its own branch i.
@@ -115,7 +114,6 @@ namespace SonicRefract
                 // Seeds a zero normal and surface index -1 for the start point, which lies on no
                 // surface.
                 Normal.Add(new Vector3d(0, 0, 0));
-                VecCrv.Add(new Point3d(0, 0, 0));
             }
 
             for (int i = 0; i < Vectors.Count; i++)
@@ -162,7 +160,7 @@ namespace SonicRefract
 
                             Surface Srf = Srfs[srfInd];
 
-                            Rhino.Geometry.Intersect.CurveIntersections InterCurv = Rhino.Geometry.Intersect.Intersection.CurveSurface(CrvTester, Srf, 0.0001, 0.0001);
+                            CurveIntersections InterCurv = Intersection.CurveSurface(CrvTester, Srf, 0.0001, 0.0001);
 
 
                             //Surface Tests
@@ -236,8 +234,7 @@ namespace SonicRefract
                                         Plane perpendicularP = new Plane(ptB, normalSrf, initialIndVec);
 
                                         double finalAngle = 5;
-                                        double diff1 = 0;
-                                        diff1 = Vector3d.VectorAngle(newVec, surfNormal);
+                                        double diff1 = Vector3d.VectorAngle(newVec, surfNormal);
 
 
                                         if (Solid == true)
@@ -268,7 +265,6 @@ namespace SonicRefract
 
 
                                         //Correct The Angle Vector To The Correct Heading
-                                        double diff = Vector3d.VectorAngle(newVec, surfNormal);
                                         // Picks the normal side facing the ray direction (smaller
                                         // angle to the ray); when the reversed side is chosen the
                                         // plane is flipped so the rotation still turns the same
@@ -276,7 +272,7 @@ namespace SonicRefract
                                         surfNormal.Reverse();
                                         double diff2 = Vector3d.VectorAngle(newVec, surfNormal);
 
-                                        if (diff < diff2)
+                                        if (diff1 < diff2)
                                         {
                                             surfNormal.Reverse();
 
