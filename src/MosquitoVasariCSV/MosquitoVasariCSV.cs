@@ -18,8 +18,7 @@ namespace MosquitoVasariCSV
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            // Despite the name, this string is a file path that gets read from disk, not the CSV
-            // text itself.
+            // This string is a file path that gets read from disk, not the CSV text itself.
             pManager.Register_StringParam("String", "V", "The Vasari CSV file");
         }
 
@@ -39,20 +38,19 @@ namespace MosquitoVasariCSV
             DataTree<Vector3d> normalTree = new DataTree<Vector3d>();
 
             //Input Parameters.
-            string _fileContent = null;
-            if (!DA.GetData(0, ref _fileContent)) { return; }
+            string _filePath = null;
+            if (!DA.GetData(0, ref _filePath)) { return; }
 
             //Read the text A fix is added for wrong return characters
-            string text = System.IO.File.ReadAllText(_fileContent);
+            string text = System.IO.File.ReadAllText(_filePath);
             // Turning every '\n' into '\r' lets CRLF, LF and CR files all split the same way; a
             // CRLF pair becomes two separators, and the empty piece between them is dropped by
             // RemoveEmptyEntries.
             text = text.Replace('\n', '\r');
-            string multiLine = text;
 
             // first let's clean the string input
             // create an array of string dividing by return (each line)
-            string[] multiLine_array = multiLine.Split(new Char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] multiLine_array = text.Split(new Char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
             // create a variable that contains the useful info only (delete the first 3 lines)
             string[] multiLine_info = new string[multiLine_array.Length - 3];
@@ -71,7 +69,7 @@ namespace MosquitoVasariCSV
             int info_array_size = multiLine_info.Length;
 
             // compute the number of columns based on the first Array
-            int branchCount = multiLine_info[0].Split(new Char[] { ',' }).Length;
+            int columnCount = multiLine_info[0].Split(new Char[] { ',' }).Length;
 
             // Using the Array size (number of points) we will create lines inside the Data tree.
             for (int j = 0; j < info_array_size; j++)
@@ -80,12 +78,11 @@ namespace MosquitoVasariCSV
                 string[] pointProp = multiLine_info[j].Split(new Char[] { ',' });
 
                 // on every point we read the X Y Z and porperties
-                for (int i = 0; i < branchCount; i++)
+                for (int i = 0; i < columnCount; i++)
                 {
                     // The column count comes from the first data row, so a later row with fewer
                     // fields throws IndexOutOfRange here.
-                    string temp = pointProp[i];
-                    idTree.Add(temp, new GH_Path(j));
+                    idTree.Add(pointProp[i], new GH_Path(j));
                     // populate the Analysis tree
                     if (i == 1)
                     {
