@@ -107,7 +107,7 @@ namespace MosquitoFlicker
             List<string> smallURLs = new List<string>();
             List<string> URLid = new List<string>();
             List<string> Tags = new List<string>();
-            List<string> DateTook = new List<string>();
+            List<string> DateUploaded = new List<string>();
 
             //by calling the data from the doors its making them "in" so to speak, fed into the function
             if (!DA.GetData<string>(0, ref search)) { return; }
@@ -228,50 +228,50 @@ namespace MosquitoFlicker
 
             for (int i = 0; i < nList.Count; i++) //This is just going through each JSON object and putting it into the string
             {
-                JToken list = nList[i];
-                string owner = list["ownername"].ToString();
+                JToken photo = nList[i];
+                string owner = photo["ownername"].ToString();
                 users.Add(owner);
-                string name = list["title"].ToString();
+                string name = photo["title"].ToString();
                 titles.Add(name);
-                string date = list["datetaken"].ToString();
+                string date = photo["datetaken"].ToString();
                 dates.Add(date);
-                string dDate = list["dateupload"].ToString();
-                DateTook.Add(dDate);
-                string lati = (string)list["latitude"];
-                string longi = (string)list["longitude"];
+                string dDate = photo["dateupload"].ToString();
+                DateUploaded.Add(dDate);
+                string lati = (string)photo["latitude"];
+                string longi = (string)photo["longitude"];
                 // Longitude goes to X and latitude to Y, with Z fixed at 0, so the points plot as
                 // a flat map. The coordinates are read as dotted decimals, given as numbers or as
                 // text, whatever the culture, keeping only about 7 significant digits of each.
                 Point3d lPoint = new Point3d(float.Parse(longi, CultureInfo.InvariantCulture), float.Parse(lati, CultureInfo.InvariantCulture), 0);
                 geoLoc.Add(lPoint);
-                JObject description = JObject.FromObject(list["description"]);
+                JObject description = JObject.FromObject(photo["description"]);
                 // The description arrives as an object, and only its "_content" text is kept.
                 string des = description["_content"].ToString();
                 info.Add(des);
                 // "null" placeholders keep every list the same length, so index i in each output
                 // refers to the same photo. Fields read without such a check (ownername, title,
                 // datetaken, latitude and so on) throw if a photo lacks them.
-                if (list["url_m"] != null) //we're setting up some checks here in case specific pieces of information is missing from the photo.
+                if (photo["url_m"] != null) //we're setting up some checks here in case specific pieces of information is missing from the photo.
                 {
-                    string uRL = list["url_m"].ToString();
+                    string uRL = photo["url_m"].ToString();
                     mediumURLs.Add(uRL);
                 }
                 else
                 {
                     mediumURLs.Add("null"); //null saved so that the sorting stays in line.
                 }
-                if (list["url_t"] != null)
+                if (photo["url_t"] != null)
                 { 
-                    string sURL = list["url_t"].ToString();
+                    string sURL = photo["url_t"].ToString();
                     smallURLs.Add(sURL);
                 }
                 else
                 {
                     smallURLs.Add("null");
                 }
-                string ID = list["id"].ToString();
+                string ID = photo["id"].ToString();
                 URLid.Add(ID);
-                string tagz = list["tags"].ToString();
+                string tagz = photo["tags"].ToString();
                 Tags.Add(tagz);
             }
 
@@ -287,7 +287,7 @@ namespace MosquitoFlicker
             DA.SetDataList(8, Tags);
             // Output 10 comes after the Pages output at index 9. These indices must keep matching
             // the order in RegisterOutputParams.
-            DA.SetDataList(10, DateTook);
+            DA.SetDataList(10, DateUploaded);
         }
         /// <summary>
         /// Provides an Icon for the component.
