@@ -116,9 +116,11 @@ namespace MosquitoEXIF
                     // north latitudes stay positive, e.g. 2.35 with "West" becomes -2.35.
                     int dirLat = 1;
                     int dirLon = 1;
-                    string dirLong = file.Properties[ExifTag.GPSLongitudeRef].ToString();
+                    ExifProperty dirlon = file.Properties[ExifTag.GPSLongitudeRef];
+                    string dirLong = dirlon.ToString();
                     if (dirLong.Equals("West")) { dirLon = -1; }
-                    string dirLati = file.Properties[ExifTag.GPSLatitudeRef].ToString();
+                    ExifProperty dirlat = file.Properties[ExifTag.GPSLatitudeRef];
+                    string dirLati = dirlat.ToString();
                     if (dirLati.Equals("South")) { dirLat = -1; }
 
                     // ToFloat folds degrees, minutes and seconds into decimal degrees before the
@@ -237,8 +239,8 @@ namespace MosquitoEXIF
                 // rational tags.
                 if (file.Properties.ContainsKey(ExifTag.ISOSpeedRatings))
                 {
-                    string IsoSpeed = file.Properties[ExifTag.ISOSpeedRatings].ToString();
-                    ISO.Add(IsoSpeed);
+                    string Speed = file.Properties[ExifTag.ISOSpeedRatings].ToString();
+                    ISO.Add(Speed);
                 }
                 else
                 {

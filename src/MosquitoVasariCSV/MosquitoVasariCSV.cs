@@ -47,10 +47,11 @@ namespace MosquitoVasariCSV
             // CRLF pair becomes two separators, and the empty piece between them is dropped by
             // RemoveEmptyEntries.
             text = text.Replace('\n', '\r');
+            string multiLine = text;
 
             // first let's clean the string input
             // create an array of string dividing by return (each line)
-            string[] multiLine_array = text.Split(new Char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] multiLine_array = multiLine.Split(new Char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
             // create a variable that contains the useful info only (delete the first 3 lines)
             string[] multiLine_info = new string[multiLine_array.Length - 3];
@@ -82,7 +83,8 @@ namespace MosquitoVasariCSV
                 {
                     // The column count comes from the first data row, so a later row with fewer
                     // fields throws IndexOutOfRange here.
-                    idTree.Add(pointProp[i], new GH_Path(j));
+                    string temp = pointProp[i];
+                    idTree.Add(temp, new GH_Path(j));
                     // populate the Analysis tree
                     if (i == 1)
                     {

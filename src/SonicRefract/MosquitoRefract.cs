@@ -160,7 +160,7 @@ namespace SonicRefract
 
                             Surface Srf = Srfs[srfInd];
 
-                            CurveIntersections InterCurv = Intersection.CurveSurface(CrvTester, Srf, 0.0001, 0.0001);
+                            Rhino.Geometry.Intersect.CurveIntersections InterCurv = Rhino.Geometry.Intersect.Intersection.CurveSurface(CrvTester, Srf, 0.0001, 0.0001);
 
 
                             //Surface Tests
